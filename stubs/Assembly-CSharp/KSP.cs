@@ -56,7 +56,7 @@ public class ConfigNode
 
     public void SetValue(string name, bool value, bool createIfNotFound)
     {
-        if (createIfNotFound || values.ContainsKey(name)) values[name] = value.ToString();
+        values[name] = value.ToString();
     }
 }
 
