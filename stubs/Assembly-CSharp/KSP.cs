@@ -148,11 +148,7 @@ namespace KSP.UI.Screens
             (IsOn ? onTrue : onFalse)();
         }
 
-        public void SetFalse(bool makeCall)
-        {
-            IsOn = false;
-            if (makeCall) onFalse();
-        }
+        public void SetFalse(bool makeCall) { IsOn = false; }
 
         public void SetTexture(Texture2D texture) { Texture = texture; }
     }
