@@ -76,15 +76,14 @@ namespace CommNetBypass
         private static void PostfixForceState(CommNet.CommNetVessel __instance)
         {
             if (!CommNetBypassScenario.BypassActive || __instance == null) return;
-            var f = ControlStateField;
-            if (f == null) return;
+            if (ControlStateField == null) return;
 
-            var state = (CommNet.VesselControlState)f.GetValue(__instance);
+            var state = (CommNet.VesselControlState)ControlStateField.GetValue(__instance);
             // States carrying SkipFlag are left as the game set them.
             if ((state & SkipFlag) != 0) return;
 
             if (HasWorkingProbe(__instance))
-                f.SetValue(__instance, ForcedState);
+                ControlStateField.SetValue(__instance, ForcedState);
         }
 
         private static void PostfixControlLevel(CommNet.CommNetVessel __instance, ref Vessel.ControlLevel __result)
