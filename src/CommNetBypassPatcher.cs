@@ -31,14 +31,14 @@ namespace CommNetBypass
 
         private void Awake()
         {
-            var h = new Harmony("CommNetBypass");
-            var cv = typeof(CommNet.CommNetVessel);
+            var harmony = new Harmony("CommNetBypass");
+            var vesselType = typeof(CommNet.CommNetVessel);
             var owner = typeof(CommNetBypassPatcher);
 
             // Each patch is tried on its own, so one missing method does not stop the others.
-            TryPatch(h, AccessTools.Method(cv, "UpdateControlState"), owner, "PostfixForceState");
-            TryPatch(h, AccessTools.Method(cv, "OnNetworkPostUpdate"), owner, "PostfixForceState");
-            TryPatch(h, AccessTools.Method(cv, "GetControlLevel"), owner, "PostfixControlLevel");
+            TryPatch(harmony, AccessTools.Method(vesselType, "UpdateControlState"), owner, "PostfixForceState");
+            TryPatch(harmony, AccessTools.Method(vesselType, "OnNetworkPostUpdate"), owner, "PostfixForceState");
+            TryPatch(harmony, AccessTools.Method(vesselType, "GetControlLevel"), owner, "PostfixControlLevel");
 
             if (ControlStateField == null)
             {
@@ -50,7 +50,7 @@ namespace CommNetBypass
         /// <summary>
         /// Postfixes must stay private static for GetMethod to find them.
         /// </summary>
-        private static void TryPatch(Harmony h, MethodInfo target, System.Type owner, string postfix)
+        private static void TryPatch(Harmony harmony, MethodInfo target, System.Type owner, string postfix)
         {
             if (target == null)
             {
@@ -59,7 +59,7 @@ namespace CommNetBypass
             }
             try
             {
-                h.Patch(target,
+                harmony.Patch(target,
                     postfix: new HarmonyMethod(owner.GetMethod(postfix, BindingFlags.Static | BindingFlags.NonPublic)));
                 Log.Info("Patched CommNetVessel." + target.Name);
             }
